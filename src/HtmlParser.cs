@@ -4,6 +4,7 @@ using System.Web;
 using System.Collections;
 using System.Windows.Forms;
 using HtmlAgilityPack;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 
 namespace Imogen
 {

@@ -559,8 +559,8 @@ namespace Imogen
                 this._hovered = -1;
 
             // Deleting the selected shape clears the selection, then selects the shape before it
-            // after removal. The wrap in SelectNextShape moves the selection to the last shape
-            // when index 0 is deleted.
+            // after removal, counting back from the deleted index. The wrap in SelectNextShape
+            // moves the selection to the last shape when index 0 is deleted.
             if (_selected == index)
             {
                 fire = true;
@@ -576,7 +576,10 @@ namespace Imogen
             OnShapeDeleted(EventArgs.Empty);
 
             if (fire)
+            {
+                this._selected = index;
                 SelectNextShape(true);
+            }
 
             this.Invalidate();
         }

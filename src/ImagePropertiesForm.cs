@@ -357,6 +357,7 @@ namespace Imogen
 			txtLongDesc.Text = _attrs.LongDescUri;
 			txtHeight.Text = _attrs.Height;
 			txtWidth.Text = _attrs.Width;
+			txtName.Text = _attrs.Name;
 			stdAttrs.Populate(_attrs);
 			txtName.Select();	// highlight initial focus
 		}
@@ -441,9 +442,10 @@ namespace Imogen
 				}
 			}
 			else
-				// the path is a file and it exists; return false if it starts with a directory separator;
+				// the path is a file and it exists; return false if it starts with a directory separator
+				// where paths have drive letters (on Unix that is every absolute path);
 				// also return false if basePath is null and the path is valid but relative.
-				if (s.StartsWith("" + Path.DirectorySeparatorChar) || s.StartsWith("" + Path.AltDirectorySeparatorChar)
+				if ((!MainForm.UNIX && (s.StartsWith("" + Path.DirectorySeparatorChar) || s.StartsWith("" + Path.AltDirectorySeparatorChar)))
 						|| (basePath == null && !IsAbsoluteFilePath(s)))
 					return false;
 			return true;
@@ -500,6 +502,7 @@ namespace Imogen
 			_attrs.LongDescUri = StandardAttrsBlock.NullIfEmpty(txtLongDesc.Text);
 			_attrs.Height = StandardAttrsBlock.NullIfEmpty(txtHeight.Text);
 			_attrs.Width = StandardAttrsBlock.NullIfEmpty(txtWidth.Text);
+			_attrs.Name = StandardAttrsBlock.NullIfEmpty(txtName.Text);
 
 			stdAttrs.ApplyChanges(_attrs);
 			// Cleared only after a successful save; any other way of closing leaves the form

@@ -25,7 +25,7 @@ namespace Imogen
 
         // Application constants
 
-        private const string APP_TITLE = "Imogen";
+        public const string APP_TITLE = "Imogen";
 
         private const int PLATF_OLD_MONO = 128;
         private const int PLATF_UNIX = 4;
@@ -260,7 +260,7 @@ namespace Imogen
         /// Platform value 128 identifies Unix on older Mono runtimes; 4 is PlatformID.Unix. When
         /// either holds, shlwapi.dll is not called.
         /// </summary>
-        private static readonly bool UNIX = ((int) Environment.OSVersion.Platform == PLATF_OLD_MONO || 
+        public static readonly bool UNIX = ((int) Environment.OSVersion.Platform == PLATF_OLD_MONO || 
                                         Environment.OSVersion.Platform == (PlatformID) PLATF_UNIX);
         private readonly ArrayList _imageFileExtensions =
             new ArrayList(new string[] {"bmp", "gif", "jpg", "jpeg", "png"});
@@ -1044,6 +1044,8 @@ namespace Imogen
             {
                 if (args != null)
                     Process.Start(fileOrUri, args);
+                else if (UNIX)
+                    Process.Start("xdg-open", "\"" + fileOrUri + "\"");
                 else
                     Process.Start(fileOrUri);
             }
@@ -1365,7 +1367,7 @@ namespace Imogen
                     return file;
                 // Example: a 50-character path becomes "..." plus its last 37 characters, 40
                 // characters in all.
-                return "..." + file.Substring(file.Length - MAX_COMPACTED_PATH_LENGTH - "...".Length);
+                return "..." + file.Substring(file.Length - (MAX_COMPACTED_PATH_LENGTH - "...".Length));
             }
             return compactedPath.ToString();
         }

@@ -374,7 +374,7 @@ namespace Imogen
 					// Only the first missing placeholder per box is reported; %text% is optional
 					// and never checked. Answering No returns before anything is saved.
 					if (message != null)
-						if (DialogResult.Yes != MessageBox.Show(this, labels[i] +": " +message +"\n\nDo you want to continue?", MainForm.AppName, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2))
+						if (DialogResult.Yes != MessageBox.Show(this, labels[i] +": " +message +"\n\nDo you want to continue?", MainForm.APP_TITLE, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2))
 							return;
 				}
 			}
@@ -399,7 +399,7 @@ namespace Imogen
 		{
 			// Make sure they really want to do it.
 
-			if (DialogResult.Yes != MessageBox.Show(this, "Do you want to restore the default HTML code for a minimal Web page with an image map?\n\nAny changes you have made on this tab will be lost.", MainForm.AppName, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2))
+			if (DialogResult.Yes != MessageBox.Show(this, "Do you want to restore the default HTML code for a minimal Web page with an image map?\n\nAny changes you have made on this tab will be lost.", MainForm.APP_TITLE, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2))
 				return;
 
 			// Only refills the text box; the template is not stored until OK.

@@ -41,6 +41,7 @@ namespace Imogen
 		public Polygon(Point origin) : base(origin)
 		{
 			AddPoint_Internal(origin);
+			_nextPoint = origin;
 		}
 
 		/// <summary>
@@ -163,6 +164,16 @@ namespace Imogen
 
 		public override void Finish()
 		{
+		}
+
+		/// <summary>
+		/// Moves the rubber band's free end; with keepRegular it is squared from the last point.
+		/// </summary>
+		public override void ExtendToPoint(Point p, bool keepRegular)
+		{
+			if (keepRegular)
+				p = ConstrainPointToSquare(p, (Point)_points[_points.Count - 1]);
+			_nextPoint = p;
 		}
 
 		/// <summary>

@@ -667,25 +667,28 @@ namespace Imogen
 			// The default area has no geometry, so only its attributes are applied.
 			if (_shape != null)
 			{
-				_shape.Origin = new Point((int) updOriginX.Value, (int) updOriginY.Value);
+				// Rect and Ellipse renormalise against Opposite whenever Origin is set, so the new
+				// opposite corner is stored first and the origin last.
+				Point origin = new Point((int) updOriginX.Value, (int) updOriginY.Value);
 
 				if (_shape is Rect)
 				{
 					// Despite its name, this is the right edge: origin plus width. An origin of
 					// (10,20) with a size of 30x40 gives an opposite corner of (40,60).
-					int left = _shape.Origin.X + (int) updSizeX.Value;
-					int bottom = _shape.Origin.Y + (int) updSizeY.Value;
+					int left = origin.X + (int) updSizeX.Value;
+					int bottom = origin.Y + (int) updSizeY.Value;
 					((Rect) _shape).Opposite = new Point(left, bottom);
 				}
 				else if (_shape is Ellipse)
 				{
 					// The origin fields were filled with the circle's centre, so the centre and
 					// radius are converted back into the ellipse's bounding points.
-					RadiusCircle rc = new RadiusCircle(_shape.Origin, (int) updRadius.Value);
+					RadiusCircle rc = new RadiusCircle(origin, (int) updRadius.Value);
 					Ellipse elli = rc.ToEllipse();
-					((Ellipse) _shape).Origin = elli.Origin;
+					origin = elli.Origin;
 					((Ellipse) _shape).Opposite = elli.Opposite;
 				}
+				_shape.Origin = origin;
 			}
 		}
 
