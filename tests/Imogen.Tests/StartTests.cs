@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
@@ -8,12 +9,22 @@ namespace Imogen.Tests
 		[Fact]
 		public void MainFormOpensWithToolbarMapAndStatusBar()
 		{
-			using (MainForm form = new MainForm())
+			using (App app = new App())
 			{
-				form.Show();
-				Application.DoEvents();
-				Assert.Equal(12, ((ToolBar) form.Controls[3]).ImageList.Images.Count);
+				ToolBar tbr = Ui.Get<ToolBar>(app.Form, "tbr");
+				Assert.Equal(12, tbr.ImageList.Images.Count);
+				Assert.NotNull(app.Map);
+				Assert.True(Ui.Get<StatusBar>(app.Form, "status").Visible);
+				Assert.NotNull(MainForm.Settings);
+				System.Console.WriteLine("STARTUP " + Application.StartupPath);
 			}
+		}
+
+		[Fact]
+		public void ErrorBoxIsAnswered()
+		{
+			var seen = Ui.Answer(() => MainForm.ShowErrorBox("hello there"), Ui.Press("OK"));
+			Assert.Equal(new[] { "hello there" }, seen);
 		}
 	}
 }
