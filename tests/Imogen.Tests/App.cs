@@ -17,6 +17,7 @@ namespace Imogen.Tests
 		{
 			Form.Show();
 			Application.DoEvents();
+			MainForm.Settings._defaultFolder = Folder;
 		}
 
 		public ImageMapBox Map { get { return Ui.Get<ImageMapBox>(Form, "map"); } }

@@ -135,7 +135,31 @@ namespace Imogen.Tests
 		/// <summary>Presses the button with this text (mnemonic ignored) on a dialog.</summary>
 		public static Action<Form> Press(string text)
 		{
-			return delegate(Form f) { Find<Button>(f, b => b.Text.Replace("&", "") == text).PerformClick(); };
+			return delegate(Form f)
+			{
+				Button button = Find<Button>(f, b => b.Text.Replace("&", "") == text);
+				// A dialog without that button is closed, so a test fails instead of waiting.
+				if (button != null)
+					button.PerformClick();
+				else
+					f.Close();
+			};
+		}
+
+		/// <summary>Types a file name into a file dialog and presses Open or Save.</summary>
+		public static Action<Form> ChooseFile(string file)
+		{
+			return delegate(Form f)
+			{
+				// The dialog lists its folder in the background first.
+				for (int i = 0; i < 30; i++)
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(10);
+				}
+				Find<ComboBox>(f, c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+				Find<Button>(f, b => b.Text == "Open" || b.Text == "Save").PerformClick();
+			};
 		}
 
 		public static string Text(Form f)
