@@ -164,5 +164,76 @@ namespace Imogen.Tests
 				Assert.Equal(0, app.Map.ShapeCount);
 			}
 		}
+			/// <summary>Sets an event handler in the events dialog and presses OK.</summary>
+		internal static System.Action<Form> Handler(string eventName, string code)
+		{
+			return f =>
+			{
+				ComboBox events = Ui.Get<ComboBox>(f, "cmbEvent");
+				events.SelectedIndex = events.FindStringExact(eventName);
+				Ui.Get<TextBox>(f, "txtCode").Text = code;
+				Ui.Call(f, "txtCode_Leave", null, System.EventArgs.Empty);
+				Ui.Press("OK")(f);
+			};
+		}
+
+		[Fact]
+		public void ShapePropertiesAreShownAndWrittenAfterOkButNotAfterCancel()
+		{
+			using (App app = OpenImage())
+			{
+				Ui.Drag(app.Map, new Point(10, 10), new Point(20, 20));
+				decimal shownX = 0;
+				Ui.Answer(() => Ui.Click(app.Form, "mnuEditProperties"), f =>
+				{
+					shownX = Ui.Get<NumericUpDown>(f, "updOriginX").Value;
+					Ui.Get<NumericUpDown>(f, "updOriginX").Value = 50;
+					Ui.Get<NumericUpDown>(f, "updOriginY").Value = 50;
+					Ui.Get<NumericUpDown>(f, "updSizeX").Value = 10;
+					Ui.Get<NumericUpDown>(f, "updSizeY").Value = 10;
+					Ui.Get<TextBox>(f, "txtLink").Text = "http://example.com/";
+					Ui.Get<TextBox>(f, "txtAltText").Text = "Example";
+					Ui.Get<ComboBox>(f, "cmbAccessKey").Text = "K";
+					Ui.Get<NumericUpDown>(f, "updTabIndex").Value = 3;
+					Ui.Get<TextBox>(Ui.Get<StandardAttrsBlock>(f, "stdAttrs"), "txtTitle").Text = "Shape title";
+					Ui.Click(f, "btnEvents");
+					Ui.Press("OK")(f);
+				}, Handler("onclick", "go()"));
+				Assert.Equal(10, shownX);
+				Assert.Equal("50,50,60,60", app.Map[0].AreaTagCoords);
+				Assert.Equal("title=\"Shape title\" onclick=\"go()\" shape=\"rect\" coords=\"50,50,60,60\" accesskey=\"K\" tabindex=\"3\" href=\"http://example.com/\" alt=\"Example\"",
+					app.Map[0].Attributes.ToString());
+				Assert.Equal("Example", Ui.Get<LinkLabel>(app.Form, "lklShapeInfo").Text);
+				Assert.True(app.Unsaved);
+
+				Ui.Answer(() => Ui.Call(app.Map, "pic_DoubleClick", null, System.EventArgs.Empty), f =>
+				{
+					Ui.Get<TextBox>(f, "txtLink").Text = "other.html";
+					Ui.Get<NumericUpDown>(f, "updOriginX").Value = 0;
+					Ui.Press("Cancel")(f);
+				});
+				Assert.Equal("http://example.com/", ((AreaAttributes) app.Map[0].Attributes).Href);
+				Assert.Equal("50,50,60,60", app.Map[0].AreaTagCoords);
+			}
+		}
+
+		[Fact]
+		public void CircleMovedBeyondItsOldBoxKeepsTheGivenCentre()
+		{
+			using (App app = OpenImage())
+			{
+				Ui.Click(app.Form, "mnuEditModeCircle");
+				Ui.Drag(app.Map, new Point(20, 20), new Point(40, 40));
+				Assert.Equal("30,30,10", app.Map[0].AreaTagCoords);
+				Ui.Answer(() => Ui.Click(app.Form, "mnuEditProperties"), f =>
+				{
+					Ui.Get<NumericUpDown>(f, "updOriginX").Value = 100;
+					Ui.Get<NumericUpDown>(f, "updOriginY").Value = 120;
+					Ui.Get<NumericUpDown>(f, "updRadius").Value = 5;
+					Ui.Press("OK")(f);
+				});
+				Assert.Equal("100,120,5", app.Map[0].AreaTagCoords);
+			}
+		}
 	}
 }
