@@ -125,9 +125,9 @@ namespace Imogen.Tests
 
 				Ui.Answer(() => Ui.Click(app.Form, "mnuFileImageProps"), f =>
 				{
-					Ui.Get<TextBox>(f, "txtImage").Text = "big.png";
+					Ui.Click(f, "btnBrowse");
 					Ui.Press("OK")(f);
-				});
+				}, Ui.ChooseFile(Path.Combine(app.Folder, "big.png")));
 				Assert.Equal(new Size(400, 300), app.Map.Image.Size);
 				Assert.Equal(Path.Combine(app.Folder, "big.png"), app.ImageAttrs.ImageSource.LocalPath);
 			}

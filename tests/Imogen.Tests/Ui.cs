@@ -199,6 +199,30 @@ namespace Imogen.Tests
 			Mouse(map, "pic_MouseUp", MouseButtons.Left, to, 1);
 		}
 
+		/// <summary>
+		/// Puts a program of this name first on PATH that records each call's arguments, a line a
+		/// call, in the returned file.
+		/// </summary>
+		public static string Recorder(string folder, string name)
+		{
+			string bin = Path.Combine(folder, "bin");
+			Directory.CreateDirectory(bin);
+			string log = Path.Combine(folder, name + ".log");
+			string program = Path.Combine(bin, name);
+			File.WriteAllText(program, "#!/bin/sh\necho \"$@\" >> '" + log + "'\n");
+			System.Diagnostics.Process.Start("chmod", "+x " + program).WaitForExit();
+			Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+			return log;
+		}
+
+		/// <summary>Waits for a started program to record its call, and returns its lines.</summary>
+		public static string[] Recorded(string log)
+		{
+			for (int i = 0; i < 200 && !File.Exists(log); i++)
+				System.Threading.Thread.Sleep(10);
+			return File.ReadAllLines(log);
+		}
+
 		public static string TempFolder()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "imogen-tests-" + Guid.NewGuid().ToString("N"));
