@@ -159,7 +159,9 @@ namespace Imogen
 
             set
             {
-                this.pic.Image = value;
+                // Mono's X11 drawing shows nothing for a 24-bit image (JPEG, most BMPs), so the
+                // picture holds a 32-bit copy.
+                this.pic.Image = value == null ? null : new Bitmap(value);
 
                 // The control takes the size of the auto-sized picture so the whole image is
                 // shown; with no image it collapses to 0 by 0.

@@ -45,6 +45,7 @@ namespace Imogen.Tests
 				Assert.Equal("Imogen - b.gif", app.Form.Text);
 
 				Assert.True(app.Open(Path.Combine(app.Folder, "c.jpg")));
+				Assert.Equal(System.Drawing.Imaging.PixelFormat.Format32bppArgb, app.Map.Image.PixelFormat);
 				Ui.Get<MenuItem[]>(app.Form, "_mnuFileRecentItems")[2].PerformClick();
 				Assert.Equal("Imogen - a.png", app.Form.Text);
 

@@ -18,6 +18,14 @@ namespace Imogen.Tests
 	{
 		const BindingFlags ANY = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
+		static Ui()
+		{
+			// Mono's file dialogs remember their last folder in the user's home; the tests' folders
+			// are deleted, so that memory is kept apart.
+			Set(typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig+MWFConfigInstance"), "full_file_name",
+				Path.Combine(Path.GetTempPath(), "imogen-tests-mwf_config"));
+		}
+
 		public static T Get<T>(object o, string field)
 		{
 			Type t = o as Type ?? o.GetType();
