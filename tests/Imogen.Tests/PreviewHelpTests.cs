@@ -26,10 +26,9 @@ namespace Imogen.Tests
 		[Fact]
 		public void PreviewWritesThePageAndOpensItInTheDefaultBrowser()
 		{
-			using (App app = new App())
+			using (App app = ShapeTests.OpenImage())
 			{
 				string opened = Ui.Recorder(app.Folder, "xdg-open");
-				Assert.True(app.Open(Ui.Image(app.Folder, "photo.png", 300, 200)));
 				Ui.Drag(app.Map, new Point(10, 10), new Point(20, 20));
 				Ui.Click(app.Form, "mnuFileWebPreview");
 				Assert.Equal(new[] { PreviewFile }, Ui.Recorded(opened));
@@ -120,10 +119,9 @@ namespace Imogen.Tests
 		[Fact]
 		public void ShapeInfoLinkOpensAWebLink()
 		{
-			using (App app = new App())
+			using (App app = ShapeTests.OpenImage())
 			{
 				string opened = Ui.Recorder(app.Folder, "xdg-open");
-				Assert.True(app.Open(Ui.Image(app.Folder, "photo.png", 300, 200)));
 				Ui.Drag(app.Map, new Point(10, 10), new Point(20, 20));
 				((AreaAttributes) app.Map[0].Attributes).Href = "http://example.com/page";
 				Ui.Click(app.Form, "mnuEditNext");

@@ -9,7 +9,7 @@ namespace Imogen.Tests
 	/// </summary>
 	public class ShapeTests
 	{
-		static App OpenImage()
+		internal static App OpenImage()
 		{
 			App app = new App();
 			Assert.True(app.Open(Ui.Image(app.Folder, "photo.png", 300, 200)));
