@@ -1004,6 +1004,7 @@ namespace Imogen
             else
                 try
                 {
+                    MainForm_Resize(this, EventArgs.Empty);
                     _settings.Save(Path.Combine(Application.StartupPath, SETTINGS_FILE));
 
                 }
@@ -1198,35 +1199,17 @@ namespace Imogen
             _closingMap = imageUri == null;
 
             _htmlFile = htmlFile;
+            _htmlTemplate = null;
             map.Clear();
 
             if (_closingMap)
             {
                 _imgAttrs = null;
-                _htmlTemplate = null;
                 EnableCommands(false, false, false);
                 success = true;
             }
             else
             {
-                // Default page for a bare image. %image%, %map% and %text% are placeholders for
-                // the generator.
-                _htmlTemplate =
-                    @"<!DOCTYPE HTML PUBLIC ""-//W3C//DTD HTML 4.01//EN"" ""http://www.w3.org/TR/html4/strict.dtd"">
-<html>
-<head>
-<title>Image Map Preview</title>
-<meta http-equiv=""Content-Type"" content=""text/html; charset=iso-8859-1"">
-</head>
-<body>
-<p style=""text-align: center"">
-%image%
-%map%
-</p>
-<p>%text%</p>
-</body>
-</html>
-";
                 if (UpdateImageMapFromUri(imageUri, false))
                 {
                     _imgAttrs = new ImageAttributes(imageUri, map.Attributes);
@@ -1409,6 +1392,7 @@ namespace Imogen
                     if (_settings._windowMaximised)
                         this.WindowState = FormWindowState.Maximized;
                        
+                    this.StartPosition = FormStartPosition.Manual;
                     this.Location = _settings._windowLocation;
                     this.Size = _settings._windowSize;
                 }

@@ -284,6 +284,8 @@ namespace Imogen.Tests
 				Assert.True(File.Exists(download));
 				MainForm.Settings._omitZeroTabIndexes = false;
 				app.Form.Size = new Size(600, 400);
+				// Moved, not resized, after the last resize.
+				app.Form.Location = new Point(120, 90);
 
 				app.Form.Close();
 				Assert.False(File.Exists(download));
@@ -292,6 +294,7 @@ namespace Imogen.Tests
 				using (App again = new App())
 				{
 					Assert.Equal(new Size(600, 400), again.Form.Size);
+					Assert.Equal(new Point(120, 90), again.Form.Location);
 					Assert.False(MainForm.Settings._omitZeroTabIndexes);
 					// The downloaded copy comes first, then the image opened from disk.
 					Assert.Equal(image, MainForm.Settings._recentFiles.Files[1]);

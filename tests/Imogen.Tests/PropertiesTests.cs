@@ -175,6 +175,13 @@ namespace Imogen.Tests
 					}, Ui.Press("Yes"));
 					Assert.Equal(HtmlGenerator.DEFAULT_PAGE_TEMPLATE, reset);
 					Assert.Equal("%image% %map% mine", HtmlGenerator.PageTemplate);
+
+					// A newly opened image is saved with the Default Page.
+					Ui.Answer(() => Assert.True(app.Open(Ui.Image(app.Folder, "other.png", 30, 20))), Ui.Press("No"));
+					string page = Path.Combine(app.Folder, "other.html");
+					Assert.True((bool) Ui.Call(app.Form, "TryToSaveFile", page));
+					Assert.StartsWith("<img ", File.ReadAllText(page));
+					Assert.EndsWith("</map> mine", File.ReadAllText(page));
 				}
 			}
 			finally
