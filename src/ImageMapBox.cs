@@ -663,6 +663,7 @@ namespace Imogen
 		{
 		    if (DesignMode)
                 return;
+            this.Focus();
 
 		    // Hit-testing runs first so that _hovered reflects the pressed point. Without it, a
 		    // click with no mouse movement since the last redraw would act on a stale hover index.

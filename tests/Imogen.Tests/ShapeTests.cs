@@ -50,8 +50,11 @@ namespace Imogen.Tests
 		{
 			using (App app = OpenImage())
 			{
-				Ui.Click(app.Form, "mnuEditModePoly");
+				// Mono's toolbar takes the focus when clicked; a press on the map takes it back.
+				Ui.Call(app.Form, "tbr_ButtonClick", null, new ToolBarButtonClickEventArgs(Ui.Get<ToolBarButton>(app.Form, "tbbModePoly")));
+				Ui.Get<ToolBar>(app.Form, "tbr").Focus();
 				Polygon(app.Map, 10, 10, 50, 10, 50, 50, 12, 11);
+				Assert.True(app.Map.Focused);
 				Assert.Equal("10,10,50,10,50,50,10,10", app.Map[0].AreaTagCoords);
 
 				Polygon(app.Map, 100, 100, 150, 100);
