@@ -16,7 +16,6 @@ namespace Imogen.Tests
 				Assert.NotNull(app.Map);
 				Assert.True(Ui.Get<StatusBar>(app.Form, "status").Visible);
 				Assert.NotNull(MainForm.Settings);
-				System.Console.WriteLine("STARTUP " + Application.StartupPath);
 			}
 		}
 

@@ -226,7 +226,7 @@ namespace Imogen.Tests
 		/// <summary>Waits for a started program to record its call, and returns its lines.</summary>
 		public static string[] Recorded(string log)
 		{
-			for (int i = 0; i < 200 && !File.Exists(log); i++)
+			for (int i = 0; i < 200 && (!File.Exists(log) || new FileInfo(log).Length == 0); i++)
 				System.Threading.Thread.Sleep(10);
 			return File.ReadAllLines(log);
 		}
