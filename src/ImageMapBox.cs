@@ -407,6 +407,11 @@ namespace Imogen
                 _penTemporary = new Pen(_brushTemporary);
                 _penPermanent = new Pen(_brushPermanent);
                 _penSelected = new Pen(_brushSelected);
+
+                // The brushes hold their own copies of the images.
+                bmpTemporary.Dispose();
+                bmpPermanent.Dispose();
+                bmpSelected.Dispose();
 		    }
 		}
 
@@ -532,15 +537,19 @@ namespace Imogen
         /// </summary>
         public void ClearShapes()
         {
-            // ShapeDeleted is raised only if there were shapes to remove. Clearing an empty map
-            // raises only DrawingFinished, and that only when a shape was being drawn.
+            // ShapeDeleted is raised only if there were shapes to remove, and SelectionChanged only
+            // if one was selected. Clearing an empty map raises only DrawingFinished, and that
+            // only when a shape was being drawn.
             bool fire = _shapes.Count > 0;
+            bool deselect = _selected != -1;
 
             this._shapes.Clear();
 
             ClearShapeBeingDrawn(true);
             this._hovered = _selected = -1;
 
+            if (deselect)
+                OnSelectionChanged(new SelectionChangedEventArgs(_selected));
             if (fire)
                 OnShapeDeleted(EventArgs.Empty);
 
@@ -555,8 +564,8 @@ namespace Imogen
         {
             bool fire = false;
 
-            // Only an exact match on hover or selection is reset. These indices are not shifted
-            // for shapes after the removed one.
+            // Only an exact match on hover or selection is reset. Indices of shapes after the
+            // removed one are shifted down once it is gone.
             if (_hovered == index)
                 this._hovered = -1;
 
@@ -574,6 +583,10 @@ namespace Imogen
             // RemoveAt throws if the index is out of range. By then the hover and selection for
             // that index have already been cleared.
             this._shapes.RemoveAt(index);
+            if (_hovered > index)
+                this._hovered--;
+            if (_selected > index)
+                this._selected--;
 
             OnShapeDeleted(EventArgs.Empty);
 

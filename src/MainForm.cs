@@ -1153,7 +1153,9 @@ namespace Imogen
                                 "- The image map might have an invalid name.\n" + 
                                 "- The image map might have no matching image or refer to an image in another document.  Imogen only supports same-document fragment identifiers, such as '#mymap', in the image's usemap attribute.");
                     }
-                    else if (success = OpenFile_Internal(parser.ImageAttributes.ImageSource, localPath))
+                    // A page from the Web is kept only as a temporary download, so it has no
+                    // file to save into until Save As names one.
+                    else if (success = OpenFile_Internal(parser.ImageAttributes.ImageSource, reference == null ? localPath : null))
                     {
                         AddToRecentFiles(localPath);
                         _htmlTemplate = parser.HtmlTemplate;
@@ -1756,10 +1758,14 @@ namespace Imogen
         private string DownloadFile(Uri uri, string useExtension)
         {
             // The download goes to a temp path, optionally with the given extension, and is
-            // recorded in _tempFiles for deletion on close.
+            // recorded in _tempFiles for deletion on close. The empty file that GetTempFileName
+            // creates is recorded too when the download gets another extension.
             string localPath = Path.GetTempFileName();
             if (useExtension != null)
+            {
+                _tempFiles.Add(localPath);
                 localPath = Path.ChangeExtension(localPath, useExtension);
+            }
 
             using (WebClient client = new WebClient())
             {
@@ -1788,7 +1794,10 @@ namespace Imogen
                     // map image is replaced.
                     if (newBitmap.Height < this.map.Image.Height || newBitmap.Width < this.map.Image.Width)
                         if (!PromptToChangeToSmallerImage())
+                        {
+                            newBitmap.Dispose();
                             return false;
+                        }
                 }
 
                 this.map.Image = newBitmap;

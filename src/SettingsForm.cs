@@ -38,6 +38,9 @@ namespace Imogen
             
             private System.ComponentModel.Container components = null;
 
+            // The settings shown; Reset shows a fresh set, which OK alone applies.
+            private Settings _shown = MainForm.Settings;
+
             public SettingsForm()
             {
                   InitializeComponent();
@@ -386,7 +389,7 @@ namespace Imogen
             private void btnOk_Click(object sender, System.EventArgs e)
             {
                   // A missing placeholder only warns, and the user may keep going; an empty
-                  // application path is only checked when the placeholder is present.
+                  // application path is checked either way.
                   if (radWebCustom.Checked && txtWebParams.Text.IndexOf(PAGE_FILE_PLACEHOLDER) == -1)
                   {
                         if (DialogResult.No == MessageBox.Show(this, "You have not included the " + PAGE_FILE_PLACEHOLDER + " parameter placeholder, so the custom application will be unable to locate the Web page.\n\nDo you want to continue?", "Imogen", MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2))
@@ -394,7 +397,7 @@ namespace Imogen
                               return;
                         }
                   }
-                  else if (radWebCustom.Checked && txtWebApp.Text.Length == 0)
+                  if (radWebCustom.Checked && txtWebApp.Text.Length == 0)
                   {
                         MainForm.ShowInfoBox("Please specify the application to be used for previewing Web pages.");
                         // Opens the browse dialog straight away, and the form stays open so the
@@ -403,6 +406,8 @@ namespace Imogen
                         return;
                   }
 
+                  if (_shown != MainForm.Settings)
+                        MainForm.Settings.Clear();
                   MainForm.Settings._useCustomBrowser = radWebCustom.Checked;
                   MainForm.Settings._customBrowser = txtWebApp.Text;
                   MainForm.Settings._customParams = txtWebParams.Text;
@@ -446,20 +451,20 @@ namespace Imogen
             {
                   lblWebInfo.Text = "Use " + PAGE_FILE_PLACEHOLDER + " for the Web page filename.";
 
-                  updRecent.Value = MainForm.Settings._maxRecentFiles;
-                  chkRelativePath.Checked = MainForm.Settings._favourRelativeImagePath;
-                  chkNoBorder.Checked = MainForm.Settings._noBorderByDefault;
-                  chkOmitZeroTabIndexes.Checked = MainForm.Settings._omitZeroTabIndexes;
+                  updRecent.Value = _shown._maxRecentFiles;
+                  chkRelativePath.Checked = _shown._favourRelativeImagePath;
+                  chkNoBorder.Checked = _shown._noBorderByDefault;
+                  chkOmitZeroTabIndexes.Checked = _shown._omitZeroTabIndexes;
 
-                  radWebDefault.Checked = !MainForm.Settings._useCustomBrowser;
+                  radWebDefault.Checked = !_shown._useCustomBrowser;
                   // Set both radio buttons explicitly so the CheckedChanged handler enables or
                   // disables the custom panel to match.
                   radWebCustom.Checked = !radWebDefault.Checked;
-                  txtWebApp.Text = MainForm.Settings._customBrowser;
-                  txtWebParams.Text = MainForm.Settings._customParams;
+                  txtWebApp.Text = _shown._customBrowser;
+                  txtWebParams.Text = _shown._customParams;
 
                   clbMessages.Items.Clear();
-                  for (int i = 0; i < MainForm.Settings._dontShowAgain.Length; i++)
+                  for (int i = 0; i < _shown._dontShowAgain.Length; i++)
                   {
                         // Assumes Msg values run 0, 1, 2 … with no gaps, since the loop index is
                         // used as the enum value.
@@ -474,7 +479,7 @@ namespace Imogen
                         string desc = descAttr.Description;
                         // Items are added with "show" checked, the inverse of the stored
                         // don't-show flag.
-                        clbMessages.Items.Add(desc, !MainForm.Settings._dontShowAgain[i]);
+                        clbMessages.Items.Add(desc, !_shown._dontShowAgain[i]);
                   }
             }
 
@@ -499,9 +504,9 @@ namespace Imogen
             {
                   if (DialogResult.Yes == MessageBox.Show(this, "Do you want to restore the default settings from when Imogen was installed?", "Imogen", MessageBoxButtons.YesNo, MessageBoxIcon.Warning))
                   {
-                        // Resets the shared settings at once, before OK, so Cancel afterwards does
-                        // not bring back the old values.
-                        MainForm.Settings.Clear();
+                        // The shared settings are reset only by OK, so Cancel afterwards keeps the
+                        // old values.
+                        _shown = new Settings();
                         PopulateSettings();
                   }
             }

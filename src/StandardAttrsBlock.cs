@@ -335,7 +335,7 @@ namespace Imogen
 			// tag, which consists of tags of a maximum of eight letters separated
 			// by hyphens
 			problem = null;
-			if(code.IndexOf("--") != -1)
+			if(code.IndexOf("--") != -1 || code.StartsWith("-") || code.EndsWith("-"))
 				problem = MSG_INVALID_LANGUAGE;
 			else
 			{

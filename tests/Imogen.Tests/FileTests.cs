@@ -168,6 +168,10 @@ namespace Imogen.Tests
 				Ui.Answer(() => Ui.Click(app.Form, "mnuFileOpenWeb"), Address(server.Root + "one.html"));
 				Assert.Equal(3, app.Map.ShapeCount);
 				Assert.Equal(server.Root + "photo.png", app.ImageAttrs.ImageSource.ToString());
+				// The page is only a temporary download, so Save asks where to save it.
+				string saved = Path.Combine(app.Folder, "saved.html");
+				Ui.Answer(() => Ui.Click(app.Form, "mnuFileSave"), Ui.ChooseFile(saved));
+				Assert.Contains("coords=\"10,10,60,50\" href=\"http://example.com/a\"", File.ReadAllText(saved));
 
 				Ui.Answer(() => Ui.Click(app.Form, "mnuFileOpenWeb"), Address(server.Root + "photo.png"));
 				Assert.Equal(0, app.Map.ShapeCount);
@@ -280,7 +284,8 @@ namespace Imogen.Tests
 				string image = Ui.Image(app.Folder, "photo.png", 300, 200);
 				Assert.True(app.Open(image));
 				Ui.Answer(() => Ui.Click(app.Form, "mnuFileOpenWeb"), Address(server.Root + "photo.png"));
-				string download = (string) Ui.Get<ArrayList>(app.Form, "_tempFiles")[0];
+				ArrayList temps = Ui.Get<ArrayList>(app.Form, "_tempFiles");
+				string download = (string) temps[temps.Count - 1];
 				Assert.True(File.Exists(download));
 				MainForm.Settings._omitZeroTabIndexes = false;
 				app.Form.Size = new Size(600, 400);

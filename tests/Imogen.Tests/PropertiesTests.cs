@@ -195,6 +195,20 @@ namespace Imogen.Tests
 		{
 			using (App app = new App())
 			{
+				bool stayedOpen = false;
+				var seen = Ui.Answer(() => Ui.Click(app.Form, "mnuToolsSettings"), f =>
+				{
+					Ui.Get<RadioButton>(f, "radWebCustom").Checked = true;
+					Ui.Get<TextBox>(f, "txtWebApp").Text = "";
+					Ui.Get<TextBox>(f, "txtWebParams").Text = "page";
+					Ui.Press("OK")(f);
+					stayedOpen = f.Visible;
+					Ui.Press("Cancel")(f);
+				}, Ui.Press("Yes"), Ui.Press("OK"), Ui.Press("Cancel"));
+				Assert.Equal("Please specify the application to be used for previewing Web pages.", seen[2]);
+				Assert.True(stayedOpen);
+				Assert.False(MainForm.Settings._useCustomBrowser);
+
 				Ui.Answer(() => Ui.Click(app.Form, "mnuToolsSettings"), f =>
 				{
 					Ui.Get<RadioButton>(f, "radWebCustom").Checked = true;

@@ -151,6 +151,9 @@ namespace Imogen.Tests
 				Ui.Call(app.Form, "tbr_ButtonClick", null, new ToolBarButtonClickEventArgs(Ui.Get<ToolBarButton>(app.Form, "tbbDelete")));
 				Assert.Equal(2, app.Map.ShapeCount);
 				Assert.Equal(1, app.Map.SelectedIndex);
+
+				app.Map.DeleteShape(0);
+				Assert.Equal(0, app.Map.SelectedIndex);
 			}
 		}
 
@@ -160,11 +163,14 @@ namespace Imogen.Tests
 			using (App app = OpenImage())
 			{
 				Ui.Drag(app.Map, new Point(10, 10), new Point(40, 40));
+				((AreaAttributes) app.Map[0].Attributes).AltText = "Home";
+				Ui.Click(app.Form, "mnuEditNext");
 				Ui.Answer(() => Ui.Click(app.Form, "mnuEditDeleteAll"), Ui.Press("No"));
 				Assert.Equal(1, app.Map.ShapeCount);
 				var seen = Ui.Answer(() => Ui.Click(app.Form, "mnuEditDeleteAll"), Ui.Press("Yes"));
 				Assert.Equal("Do you really want to delete all of the shapes from this image map?", seen[0]);
 				Assert.Equal(0, app.Map.ShapeCount);
+				Assert.Equal("", Ui.Get<LinkLabel>(app.Form, "lklShapeInfo").Text);
 			}
 		}
 			/// <summary>Sets an event handler in the events dialog and presses OK.</summary>
