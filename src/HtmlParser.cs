@@ -295,12 +295,12 @@ namespace Imogen
 				if (shapeTypeName == "rect")
 				{
 					// HTML rect coords are two corners, not a size, so these are the right and
-					// bottom edges despite the names.
-					int width = coords[(int)Coord.RectOppX];
-					int height = coords[(int)Coord.RectOppY];
+					// bottom edges.
+					int right = coords[(int)Coord.RectOppX];
+					int bottom = coords[(int)Coord.RectOppY];
 					System.Drawing.Point leftTop = new System.Drawing.Point(coords[(int)Coord.OriginX], coords[(int)Coord.OriginY]);
 
-					shape = new Rect(leftTop, new System.Drawing.Point(width, height));
+					shape = new Rect(leftTop, new System.Drawing.Point(right, bottom));
 				}
 				else if (shapeTypeName == "circle")
 				{

@@ -673,11 +673,11 @@ namespace Imogen
 
 				if (_shape is Rect)
 				{
-					// Despite its name, this is the right edge: origin plus width. An origin of
-					// (10,20) with a size of 30x40 gives an opposite corner of (40,60).
-					int left = origin.X + (int) updSizeX.Value;
+					// The right edge is origin plus width. An origin of (10,20) with a size of
+					// 30x40 gives an opposite corner of (40,60).
+					int right = origin.X + (int) updSizeX.Value;
 					int bottom = origin.Y + (int) updSizeY.Value;
-					((Rect) _shape).Opposite = new Point(left, bottom);
+					((Rect) _shape).Opposite = new Point(right, bottom);
 				}
 				else if (_shape is Ellipse)
 				{
