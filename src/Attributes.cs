@@ -118,7 +118,7 @@ namespace Imogen
 				_cssStyle = val;
 			} else if (name == "lang") {
 				string reason;
-				if (StandardAttrsBlock.IsValidRfc1776Language(val.Trim(), out reason))
+				if (StandardAttrsBlock.IsValidRfc1766Language(val.Trim(), out reason))
 					_language = val.Trim();
 			} else if (SupportsEvent(name)) {
 				_eventHandlers[name] = val;

@@ -427,9 +427,9 @@ namespace Imogen
 			// An event without an entry reads back as null, which shows as an empty box.
 			txtCode.Text = (string) _tempHandlers[cmbEvent.Text];
 
-			object temp = _descripsForEvents[cmbEvent.Text];
-			if (temp != null)
-				lblDescrip.Text = "(" + temp + ")";
+			object descrip = _descripsForEvents[cmbEvent.Text];
+			if (descrip != null)
+				lblDescrip.Text = "(" + descrip + ")";
 			else
 				lblDescrip.Text = "(No description available)";
 		}

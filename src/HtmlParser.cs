@@ -442,11 +442,11 @@ namespace Imogen
 					if (usemap.StartsWith("#"))
 					{
 						string maybeId = usemap.TrimStart('#');
-						bool csharpAlsoVerifies = true;
-						string csharpProblemMessage = null;
+						bool isName = true;
+						string problem = null;
 						// Only usemap values naming a valid id or name are kept; if several images
 						// use the same map, the last one in document order wins.
-						if (StandardAttrsBlock.IsValidIdOrName(maybeId, csharpAlsoVerifies, out csharpProblemMessage))
+						if (StandardAttrsBlock.IsValidIdOrName(maybeId, isName, out problem))
 							imgsByUsemap[usemap] = imgNode;   // store with "#" because we look up with the pound sign
 					}
 				}

@@ -190,8 +190,8 @@ namespace Imogen
 			{
 				// Convert.ToInt32 accepts surrounding whitespace and a sign; "-5" parses but is
 				// then rejected as negative, "" or "5px" throw and are caught.
-				int height = Convert.ToInt32(s);
-				if (height < 0)
+				int length = Convert.ToInt32(s);
+				if (length < 0)
 				{
 					problem = "Height and width should not be negative.";
 				}

@@ -891,16 +891,16 @@ namespace Imogen
             // An entry with no shape is kept as the default area attributes; if there are several,
             // the last one wins. ShapeAdded fires once for the whole batch, and only if the list
             // is not empty, even when every entry is a default.
-            foreach (AreaAttributes currentMap in areaAttrs)
+            foreach (AreaAttributes currentArea in areaAttrs)
             {
-                //default map will be null shape
-                if (currentMap.Shape != null)
+                //default area will be null shape
+                if (currentArea.Shape != null)
                 {
-                    currentMap.Shape.Attributes = currentMap;
-                    _shapes.Add(currentMap.Shape);
+                    currentArea.Shape.Attributes = currentArea;
+                    _shapes.Add(currentArea.Shape);
                 }
                 else
-                    _defaultAreaAttrs = currentMap;
+                    _defaultAreaAttrs = currentArea;
 
                 fire = true;
             }

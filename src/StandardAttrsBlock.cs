@@ -329,7 +329,7 @@ namespace Imogen
 			return (problem == null);
 		}
 
-		public static bool IsValidRfc1776Language(string code, out string problem)
+		public static bool IsValidRfc1766Language(string code, out string problem)
 		{
 			// Broadly, the syntax is mechanical and requires just that a language
 			// tag, which consists of tags of a maximum of eight letters separated
@@ -376,7 +376,7 @@ namespace Imogen
 				problem = problemDetail;
 
 			// and the language field
-			else if(cmbLang.Text.Length > 0 && !cmbLang.Items.Contains(cmbLang.Text) && !IsValidRfc1776Language(cmbLang.Text, out problemDetail))
+			else if(cmbLang.Text.Length > 0 && !cmbLang.Items.Contains(cmbLang.Text) && !IsValidRfc1766Language(cmbLang.Text, out problemDetail))
 				problem = problemDetail;
 
 			return (problem == null);
