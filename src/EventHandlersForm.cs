@@ -404,8 +404,7 @@ namespace Imogen
 					(new Attributes().SupportsEvent(eventType))
 					)
 				{
-					string e = eventType;
-					cmbEvent.Items.Add(e);
+					cmbEvent.Items.Add(eventType);
 				}
 			}
 
@@ -440,7 +439,7 @@ namespace Imogen
 			// caller holding the same reference sees the result.
 			_origHandlers.Clear();
 			foreach (string eventType in _tempHandlers.Keys)
-				_origHandlers[eventType] = (string) _tempHandlers[eventType];
+				_origHandlers[eventType] = _tempHandlers[eventType];
 			
 			// Only this path clears the flag; closing by any other means leaves Cancelled true.
 			_cancelled = false;

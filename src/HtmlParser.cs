@@ -202,7 +202,7 @@ namespace Imogen
 
 					// The img was selected with a src attribute, so Attributes["src"] is present
 					// here.
-					string imageSourceRaw = (string)(_imgNodesForMapNodes[selectedMap] as HtmlNode).Attributes["src"].Value;
+					string imageSourceRaw = (_imgNodesForMapNodes[selectedMap] as HtmlNode).Attributes["src"].Value;
 					try
 					{
 						// An absolute src ignores documentBase; a relative one, such as

@@ -117,8 +117,6 @@ namespace Imogen
 		public override void SetNamedAttribute(string name, string val)
 		{
 			name = name.ToLower();
-			// The trimmed, lower-cased result is discarded, so val is stored exactly as passed in.
-			val.Trim().ToLower();
 
 			if (name == "src")
 			{

@@ -1415,9 +1415,8 @@ namespace Imogen
 
                 if (ofd.FileName.Length > 0)
                 {
-                    string file = ofd.FileName;
                     bool userCancelled;
-                    TryToOpenFile(file, out userCancelled);
+                    TryToOpenFile(ofd.FileName, out userCancelled);
                 }
             }
         }
@@ -1932,9 +1931,8 @@ namespace Imogen
                     owrf.ShowDialog(this);
                     if (owrf.Uri != null)
                     {
-                        Uri resource = owrf.Uri;
                         bool userCancelled;
-                        TryToOpenFile(resource, out userCancelled);
+                        TryToOpenFile(owrf.Uri, out userCancelled);
                     }
                 }
             }
@@ -1963,9 +1961,8 @@ namespace Imogen
                 else
                     draggedItemUri = ImageAttributes.GetFileUri(_draggedItem);
 
-                Uri resource = draggedItemUri;
                 bool userCancelled;
-                TryToOpenFile(resource, out userCancelled);
+                TryToOpenFile(draggedItemUri, out userCancelled);
             }
             catch (UriFormatException)
             {

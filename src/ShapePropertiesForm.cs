@@ -565,7 +565,7 @@ namespace Imogen
 			txtLink.Text = _attrs.Href;
 			txtAltText.Text = _attrs.AltText;
 			cmbAccessKey.Text = _attrs.AccessKey.ToString();
-			ShapePropertiesForm.SetUpDownValue(updTabIndex, (decimal) _attrs.TabIndex);
+			ShapePropertiesForm.SetUpDownValue(updTabIndex, _attrs.TabIndex);
 			stdAttrs.Populate(_attrs);
 
 			// Focus starts on the link target.
