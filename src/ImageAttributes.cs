@@ -263,9 +263,7 @@ namespace Imogen
 			{
 				if (!pathToFolder.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
 				{
-					{
-						pathToFolder += Path.DirectorySeparatorChar;
-					}
+					pathToFolder += Path.DirectorySeparatorChar;
 				}
 			}
 			return pathToFolder;

@@ -907,7 +907,6 @@ namespace Imogen
                 mnuEditModePoly.Enabled = fileOpen;
             mnuEditProperties.Enabled = mnuEditDelete.Enabled = shapeSelected;
             mnuEditNext.Enabled = mnuEditPrev.Enabled = 
-                mnuEditNext.Enabled = mnuEditPrev.Enabled = 
                 (fileOpen && !drawing && map.ShapeCount > 0);
             // Close Polygon is only offered while a polygon is being drawn and already has enough
             // points to close.
@@ -1170,7 +1169,7 @@ namespace Imogen
                         // and previews then insert fresh map output at the same spot in the page.
                         _htmlTemplate = _htmlTemplate.Replace(generated, "%text%");
 
-                        if (parser.NonAreaContentInMap.Count > 0 && !_settings._dontShowAgain[2])
+                        if (parser.NonAreaContentInMap.Count > 0 && !_settings._dontShowAgain[(int) Msg.NonAreaContentWillBeLost])
                             new MsgNonAreaContentLostForm(parser.NonAreaContentInMap).ShowDialog(this);
                     }
                 }
@@ -1516,7 +1515,7 @@ namespace Imogen
         {
             // The BMP advice appears only for a first save of a local .bmp image, unless the user
             // turned it off.
-            if (_htmlFile == null && !_settings._dontShowAgain[0] && 
+            if (_htmlFile == null && !_settings._dontShowAgain[(int) Msg.AvoidBmpFormat] && 
                 _imgAttrs.ImageSource.IsFile && _imgAttrs.ImageSource.LocalPath.ToLower().EndsWith(".bmp"))
                 new MsgAvoidBmpFormatForm().ShowDialog();
 

@@ -393,7 +393,7 @@ namespace Imogen
 			{
 				// This skips the invariant culture, which has an empty name. Every key in the
 				// lookup is therefore a real code.
-				if(!(culture.Name != ""))
+				if(culture.Name == "")
 					continue;
 				string descrip = culture.DisplayName + " [" + culture.Name + "]";
 				cmbLang.Items.Add(descrip);
